@@ -202,9 +202,8 @@ public class MapCreationTool : MonoBehaviour
 
     private string GetFileName(string path)
     {
-        // Takes the second piece of the path split on backslashes and drops ".txt" to get, for
-        // example, "5x4".
-        return path.Split(new string[] { "\\" }, StringSplitOptions.None)[1].Replace(".txt", string.Empty);
+        // Takes the file's name without ".txt" to get, for example, "5x4".
+        return Path.GetFileNameWithoutExtension(path);
     }
 
     private void StartGenerating()
