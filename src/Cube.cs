@@ -29,6 +29,7 @@ public class Cube : MonoBehaviour {
     private float startZ;
     private bool snapped;
     private Vector3 accuratePos;
+    private Vector3 lastHitPoint;
     private bool lockedVertical;
     private bool lockedHorizontal;
     private bool setToBegan;
@@ -272,14 +273,15 @@ public class Cube : MonoBehaviour {
         RaycastHit hit;
         Ray ray = cam.ScreenPointToRay(pos);
         
-        // Only colliders in posMask count; a miss returns the origin, which the drag code treats
-        // like a real hit.
+        // Only colliders in posMask count; a miss returns the last point hit, so the cube holds
+        // while the finger is off the board.
         if (Physics.Raycast(ray, out hit, 100.0f, posMask))
         {
+            lastHitPoint = hit.point;
             return hit.point;
         }
 
-        return Vector3.zero;
+        return lastHitPoint;
     }
 
 

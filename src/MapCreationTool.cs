@@ -284,7 +284,7 @@ public class MapCreationTool : MonoBehaviour
             else
             {
                 timeOutCounter = 0;
-                StartCoroutine(StartAgain(false));
+                StartCoroutine(StartAgain(true));
             }
         }
         else
@@ -365,7 +365,7 @@ public class MapCreationTool : MonoBehaviour
     }
 
     /// <summary>
-    /// Returns the far end of the locked run below home, leaving downward.
+    /// Returns the far end of the locked run that leaves home downward, and the way out of it.
     /// </summary>
     private int[] GetEndOfPath()
     {
@@ -432,9 +432,8 @@ public class MapCreationTool : MonoBehaviour
 
         if (pos != null)
         {
-            // The target is the cell just below the end of the fixed road, because the road always
-            // enters home from below.
-            int[] targetEnd = new int[] { endOfPath[0], endOfPath[1] + 1 };
+            // The target is the cell that the end of the fixed road leaves toward.
+            int[] targetEnd = GetNextPosInDirection(endOfPath, endOfPath[2]);
             string removeDir = GetOppositeDirection(directions[startOfPath[2]]);
 
             while (!reachedEnd)
@@ -473,8 +472,8 @@ public class MapCreationTool : MonoBehaviour
                 }
 
                 // The walk counts as finished only if a tile exists whose road turns from the
-                // entry side up into the end cell.
-                if (pos[0] == targetEnd[0] && pos[1] == targetEnd[1] && HaveSpriteInList(freeCubes, GetSpriteForDirections(removeDir, "top")))
+                // entry side into the end cell.
+                if (pos[0] == targetEnd[0] && pos[1] == targetEnd[1] && HaveSpriteInList(freeCubes, GetSpriteForDirections(removeDir, GetOppositeDirection(directions[endOfPath[2]]))))
                 {
                     reachedEnd = true;
                 }

@@ -1,5 +1,6 @@
 // A plain stand-in for Unity's camera and physics: a camera looking straight down, and one
-// collider, the ground plane y = 0 on the Default layer (0). It renders nothing.
+// collider, the ground on the Default layer (0): the plane y = 0 where x and z lie between
+// -5 and 5. It renders nothing.
 namespace UnityEngine
 {
     public class Camera : Behaviour
@@ -64,8 +65,8 @@ namespace UnityEngine
     public static class Physics
     {
         /// <summary>
-        /// Hits the ground plane y = 0 when the mask holds the Default layer and the plane lies
-        /// ahead of the ray within maxDistance.
+        /// Hits the ground when the mask holds the Default layer and the ground lies ahead of the
+        /// ray within maxDistance.
         /// </summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
@@ -80,7 +81,7 @@ namespace UnityEngine
                 return false;
             }
             hitInfo.point = ray.origin + ray.direction * distance;
-            return true;
+            return System.Math.Abs(hitInfo.point.x) <= 5 && System.Math.Abs(hitInfo.point.z) <= 5;
         }
     }
 }

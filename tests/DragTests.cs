@@ -21,6 +21,29 @@ public class DragTests
         Assert.Equal("(2.00, 0.00, 2.00)", game.gapPosition.ToString());
     }
 
+    [Fact]
+    public void CubeHoldsWhileThePointerIsOffTheGround()
+    {
+        List<Cube> cubes = Scene.BuildBoard();
+        Cube d = cubes[3];
+        Input.mousePosition = new Vector2(100, 200);
+        d.gameObject.SendMessage("OnMouseDown");
+        Engine.Frame();
+        Input.mousePosition = new Vector2(140, 200);
+        for (int frame = 0; frame < 60; frame++)
+        {
+            Engine.Frame();
+        }
+
+        // The ground ends at x = 5, so the ray from screen x 900 hits nothing.
+        Input.mousePosition = new Vector2(900, 200);
+        for (int frame = 0; frame < 60; frame++)
+        {
+            Engine.Frame();
+        }
+        Assert.Equal("(1.40, 0.00, 2.00)", d.transform.position.ToString());
+    }
+
     [Theory]
     [InlineData(100, 200, 140, 200)] // toward the gap, short of half a cell
     [InlineData(100, 200, 30, 200)] // away from the gap

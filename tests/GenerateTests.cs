@@ -33,8 +33,13 @@ public class GenerateTests : IDisposable
         Assert.EndsWith(" valid puzzles", tool.label.text);
 
         string file = Path.Combine(folder, "5x4.txt");
+        int previous = 0;
         while (!File.Exists(file))
         {
+            // A retry waits a frame at the latest after 50 puzzles, so the call stack unwinds.
+            int generated = int.Parse(tool.label.text.Split('\n')[1].Split(' ')[0]);
+            Assert.InRange(generated - previous, 0, 50);
+            previous = generated;
             Assert.True(Engine.Frame());
         }
 
