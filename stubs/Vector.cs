@@ -79,11 +79,6 @@ namespace UnityEngine
             z = 0;
         }
 
-        public static Vector3 zero
-        {
-            get { return new Vector3(0, 0, 0); }
-        }
-
         /// <summary>
         /// t is clamped to 0..1.
         /// </summary>
