@@ -215,24 +215,23 @@ public class MapCreationTool : MonoBehaviour
     }
 
     /// <summary>
-    /// The cube called startCube is on row 0 and gets homeSprite. The one called homeCube gets a
-    /// random start sprite, and DrawPath begins from it. The third pick is disabled and becomes the
-    /// single gap that tiles slide into.
+    /// Home is on row 0. The start cube gets a random start sprite, and DrawPath begins from it.
+    /// The third pick is disabled and becomes the single gap that tiles slide into.
     /// </summary>
     private void CreatePuzzle()
     {
-        Image startCube = cubes[UnityEngine.Random.Range(0, noOfColumns)][0];
-        startCube.sprite = homeSprite;
+        Image homeCube = cubes[UnityEngine.Random.Range(0, noOfColumns)][0];
+        homeCube.sprite = homeSprite;
 
-        Image homeCube = GetRandomCubeNotInList(new List<Image>(new Image[] { startCube }));
-        homeCube.sprite = startSprites[UnityEngine.Random.Range(0, startSprites.Length)];
+        Image startCube = GetRandomCubeNotInList(new List<Image>(new Image[] { homeCube }));
+        startCube.sprite = startSprites[UnityEngine.Random.Range(0, startSprites.Length)];
 
-        Image startCube2 = GetRandomCubeNotInList(new List<Image>(new Image[] { startCube, homeCube }));
-        startCube2.enabled = false;
+        Image missingCube = GetRandomCubeNotInList(new List<Image>(new Image[] { homeCube, startCube }));
+        missingCube.enabled = false;
 
         // The drawn road must cover at least half the grid, counting home and start. For 5x4 that
         // is 10 of 20 cells.
-        if (DrawPath(homeCube, null) && GetNumberOfPathCubes() >= (noOfColumns * noOfRows * 0.5f))
+        if (DrawPath(startCube, null) && GetNumberOfPathCubes() >= (noOfColumns * noOfRows * 0.5f))
         {
             LockCubes();
 
