@@ -173,14 +173,14 @@ public class Cube : MonoBehaviour {
                         // Once the finger passes the start cell in this direction, the cube
                         // follows it with the grab offset; until then it is pinned at startZ, so
                         // it never drifts backwards past its cell.
-                        bool lessThanBeginX = ((pos.z + offsetVertical) > startZ);
-                        pos = new Vector3(transform.position.x, 0, lessThanBeginX ? pos.z : startZ);
+                        bool pastStart = ((pos.z + offsetVertical) > startZ);
+                        pos = new Vector3(transform.position.x, 0, pastStart ? pos.z : startZ);
 
-                        lerpPos = pos + new Vector3(0, 0, lessThanBeginX ? offsetVertical : 0);
+                        lerpPos = pos + new Vector3(0, 0, pastStart ? offsetVertical : 0);
 
                         // Locking vertical blocks the horizontal branch below, so a drag that has
                         // started moving on one axis cannot switch axes mid-gesture.
-                        lockedVertical = lessThanBeginX;
+                        lockedVertical = pastStart;
 
                         // Past half a cell from the grid position the piece commits; SnapIntoPlace
                         // clears mouseDown, so the rest of this drag is ignored until the next
@@ -197,12 +197,12 @@ public class Cube : MonoBehaviour {
 
                         Vector3 pos = GetPosition(secondPressPos);
 
-                        bool lessThanBeginX = ((pos.z + offsetVertical) < startZ);
-                        pos = new Vector3(transform.position.x, 0, lessThanBeginX ? pos.z : startZ);
+                        bool pastStart = ((pos.z + offsetVertical) < startZ);
+                        pos = new Vector3(transform.position.x, 0, pastStart ? pos.z : startZ);
 
-                        lerpPos = pos + new Vector3(0, 0, lessThanBeginX ? offsetVertical : 0);
+                        lerpPos = pos + new Vector3(0, 0, pastStart ? offsetVertical : 0);
 
-                        lockedVertical = lessThanBeginX;
+                        lockedVertical = pastStart;
 
                         if (Vector3.Distance(accuratePos, lerpPos) > scaledDistance)
                         {
@@ -222,12 +222,12 @@ public class Cube : MonoBehaviour {
 
                         Vector3 pos = GetPosition(secondPressPos);
 
-                        bool lessThanBeginX = ((pos.x + offsetHorizontal) < startX);
-                        pos = new Vector3(lessThanBeginX ? pos.x : startX, 0, previousPos.z);
+                        bool pastStart = ((pos.x + offsetHorizontal) < startX);
+                        pos = new Vector3(pastStart ? pos.x : startX, 0, previousPos.z);
 
-                        lerpPos = pos + new Vector3(lessThanBeginX ? offsetHorizontal : 0, 0, 0);
+                        lerpPos = pos + new Vector3(pastStart ? offsetHorizontal : 0, 0, 0);
 
-                        lockedHorizontal = lessThanBeginX;
+                        lockedHorizontal = pastStart;
 
 
                         if (Vector3.Distance(accuratePos, lerpPos) > scaledDistance)
@@ -245,12 +245,12 @@ public class Cube : MonoBehaviour {
 
                         Vector3 pos = GetPosition(secondPressPos);
 
-                        bool lessThanBeginX = ((pos.x + offsetHorizontal) > startX);
-                        pos = new Vector3(lessThanBeginX ? pos.x : startX, 0, previousPos.z);
+                        bool pastStart = ((pos.x + offsetHorizontal) > startX);
+                        pos = new Vector3(pastStart ? pos.x : startX, 0, previousPos.z);
 
-                        lerpPos = pos + new Vector3(lessThanBeginX ? offsetHorizontal : 0, 0, 0);
+                        lerpPos = pos + new Vector3(pastStart ? offsetHorizontal : 0, 0, 0);
 
-                        lockedHorizontal = lessThanBeginX;
+                        lockedHorizontal = pastStart;
 
                         if (Vector3.Distance(accuratePos, lerpPos) > scaledDistance)
                         {
