@@ -137,7 +137,7 @@ public class Cube : MonoBehaviour {
 
             if (t.phase == TouchPhase.Began)
             {
-                firstPressPos = new Vector2(t.position.x, t.position.y);
+                firstPressPos = t.position;
 
                 Vector3 pos = GetPosition(firstPressPos);
                 pos = new Vector3(pos.x,0, pos.z);
@@ -158,9 +158,9 @@ public class Cube : MonoBehaviour {
             // neither axis test and then moves nothing.
             if (t.phase == TouchPhase.Moved)
             {
-                secondPressPos = new Vector2(t.position.x, t.position.y);
+                secondPressPos = t.position;
 
-                currentSwipe = new Vector3(secondPressPos.x - firstPressPos.x, secondPressPos.y - firstPressPos.y);
+                currentSwipe = new Vector2(secondPressPos.x - firstPressPos.x, secondPressPos.y - firstPressPos.y);
 
                 currentSwipe.Normalize();
 
@@ -218,12 +218,10 @@ public class Cube : MonoBehaviour {
                     if (currentSwipe.x < 0 && currentSwipe.y > -scaledDistance && currentSwipe.y < scaledDistance && canMoveLeft)
                     {
 
-                        Vector3 previousPos = transform.position;
-
                         Vector3 pos = GetPosition(secondPressPos);
 
                         bool pastStart = ((pos.x + offsetHorizontal) < startX);
-                        pos = new Vector3(pastStart ? pos.x : startX, 0, previousPos.z);
+                        pos = new Vector3(pastStart ? pos.x : startX, 0, transform.position.z);
 
                         lerpPos = pos + new Vector3(pastStart ? offsetHorizontal : 0, 0, 0);
 
@@ -241,12 +239,10 @@ public class Cube : MonoBehaviour {
                     if (currentSwipe.x > 0 && currentSwipe.y > -scaledDistance && currentSwipe.y < scaledDistance && canMoveRight)
                     {
 
-                        Vector3 previousPos = transform.position;
-
                         Vector3 pos = GetPosition(secondPressPos);
 
                         bool pastStart = ((pos.x + offsetHorizontal) > startX);
-                        pos = new Vector3(pastStart ? pos.x : startX, 0, previousPos.z);
+                        pos = new Vector3(pastStart ? pos.x : startX, 0, transform.position.z);
 
                         lerpPos = pos + new Vector3(pastStart ? offsetHorizontal : 0, 0, 0);
 

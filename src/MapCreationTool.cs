@@ -113,8 +113,7 @@ public class MapCreationTool : MonoBehaviour
 
             foreach (string f in files)
             {
-                Sprite[][][] puzzle = GetFilePuzzles(f);
-                puzzles.Add(puzzle);
+                puzzles.Add(GetFilePuzzles(f));
             }
             showButton.transform.GetChild(0).GetComponent<Text>().text = "Next";
             ShowNextPuzzle();
@@ -768,13 +767,11 @@ public class MapCreationTool : MonoBehaviour
         for (int i = 0; i < noOfLockedCubes; i++)
         {
             Image cubeToBeLocked = null;
-            int[] lockedCubeCoords = null;
             // Keeps drawing random cells until it finds an unlocked straight or bend, so a cell is
             // never locked twice. This loops forever if no such cell remains.
             while (!cubeToBeLocked)
             {
-                lockedCubeCoords = new int[] { UnityEngine.Random.Range(0, noOfColumns), UnityEngine.Random.Range(0, noOfRows) };
-                cubeToBeLocked = cubes[lockedCubeCoords[0]][lockedCubeCoords[1]];
+                cubeToBeLocked = cubes[UnityEngine.Random.Range(0, noOfColumns)][UnityEngine.Random.Range(0, noOfRows)];
 
                 if (!CubeIsStraightOrBend(cubeToBeLocked))
                 {
@@ -1009,8 +1006,6 @@ public class MapCreationTool : MonoBehaviour
 
     private string GetValidOutDirection(string inDir, Image cube)
     {
-        int[] cubeCoords = GetCubePos(cube);
-
         List<string> validDir = new List<string>();
 
         for (int i = 0; i < directions.Length; i++)
