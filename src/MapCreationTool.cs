@@ -590,10 +590,10 @@ public class MapCreationTool : MonoBehaviour
                                              new int[] { 1, 0 },
                                              new int[] { -1, 0 } };
 
-        for (int index1 = 0; index1 < 4; index1++)
+        for (int directionIndex = 0; directionIndex < newCubeDirections.Length; directionIndex++)
         {
-            int newI = i + newCubeDirections[index1][0];
-            int newJ = j + newCubeDirections[index1][1];
+            int newI = i + newCubeDirections[directionIndex][0];
+            int newJ = j + newCubeDirections[directionIndex][1];
             if (newI > -1 && newJ > -1 && newI < noOfColumns && newJ < noOfRows)
             {
                 if (GetMovableSquareIndex(newI, newJ, movableSquares) != -1)
@@ -698,9 +698,9 @@ public class MapCreationTool : MonoBehaviour
                                              new int[] { 1, 0 },
                                              new int[] { -1, 0 } };
 
-        for (int a = 0; a < 4; a++)
+        for (int directionIndex = 0; directionIndex < newCubeDirections.Length; directionIndex++)
         {
-            int[] possibleCubePos = new int[] { missingPos[0] + newCubeDirections[a][0], missingPos[1] + newCubeDirections[a][1] };
+            int[] possibleCubePos = new int[] { missingPos[0] + newCubeDirections[directionIndex][0], missingPos[1] + newCubeDirections[directionIndex][1] };
             if (possibleCubePos[0] > -1 && possibleCubePos[0] < noOfColumns && possibleCubePos[1] > -1 && possibleCubePos[1] < noOfRows)
             {
                 // Locked tiles, home and start never slide, so the mix only moves tiles a player
