@@ -72,13 +72,6 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public Vector3(float x, float y)
-        {
-            this.x = x;
-            this.y = y;
-            z = 0;
-        }
-
         /// <summary>
         /// t is clamped to 0..1.
         /// </summary>
